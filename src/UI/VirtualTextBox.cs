@@ -5,7 +5,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Drawing;
 
-namespace AnimationModel.UI
+namespace AnimationModel.UI.Forms
 {
     /// <summary>
     /// A text box that tracks the IME conversion mode, the composition clauses and the candidate
@@ -127,6 +127,15 @@ namespace AnimationModel.UI
         [DllImport("imm32.dll")]
         private static extern IntPtr ImmAssociateContextEx(IntPtr hWnd, IntPtr hIMC, ref int dwFlags);
 
+
+        /// <summary>
+        /// The IME's attribute of a composition clause: under conversion, or converted.
+        /// </summary>
+        public enum ClauseAttributeList
+        {
+            ATTR_TARGET_CONVERTED = 1,
+            ATTR_CONVERTED = 2
+        }
 
         #region LOG
 
@@ -682,9 +691,10 @@ namespace AnimationModel.UI
         /// <returns>指定したインデックスの文字の開始位置座標</returns>
         public Point GetCharPositionFromIndex(int index)
         {
-            // Y = 2 sits inside the first text line. A negative index returns x = 0.
+            // Y = 2 sits inside the first text line. A negative index, or an empty box (where Mono
+            // finds no character at any x), returns x = 0.
             var p = new Point(0, 2);
-            if (index < 0)
+            if (index < 0 || this.TextLength == 0)
             {
                 return p;
             }
