@@ -227,13 +227,15 @@ namespace AnimationModel
             Microsoft.Xna.Framework.Input.KeyboardState kState = Keyboard.GetState();
             if (kState.IsKeyDown(Microsoft.Xna.Framework.Input.Keys.Escape))
             {
-                fm.Dispose();
+                // Esc may still be held in a frame that runs before the game has closed.
+                if (fm != null)
+                    fm.Dispose();
                 fm = null;
                 this.Exit();
             }
 
             // Enterで文字入力にする
-            if (kState.IsKeyDown(Microsoft.Xna.Framework.Input.Keys.Enter))
+            if (fm != null && kState.IsKeyDown(Microsoft.Xna.Framework.Input.Keys.Enter))
             {
                 // This runs every frame while Enter is held, and FormMgr.Focus only calls Focus
                 // when the box is not already focused.

@@ -49,6 +49,9 @@ namespace AnimationModel.Tests
                 Assert.Equal(0x0000C0, backBuffer[30 * 800 + 118] & 0xFFFFFF);
                 Assert.True(chat.IsDisposed);
                 Assert.Null(Harness.Get(game, "fm"));
+
+                // A frame before the game has closed may still see Esc, and Enter with it.
+                Harness.Frame(game, Keys.Escape, Keys.Enter);
             }
         }
 
