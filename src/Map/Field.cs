@@ -74,8 +74,8 @@ namespace AnimationModel.Map
         public void Initialize()
         {
             // The map asset is a string dictionary with the keys "width", "depth", "heights" and
-            // "materials". The last two hold comma-separated values, row by row, with width
-            // entries per row.
+            // "materials". The last two hold comma-separated values, row by row, as the façade
+            // shows them: width rows of depth entries each.
             Dictionary<string, string> map = content.Load<Dictionary<string, string>>(MapCode);
 
             // Set the width
@@ -93,14 +93,14 @@ namespace AnimationModel.Map
 
             //Setup heights and material matrices
             string[] s = map["heights"].Split(CHAR_SEPARATOR);
-            for (int z = 0; z < depth; z++)
+            for (int z = 0; z < width; z++)
             {
-                for (int x = 0; x < width; x++)
+                for (int x = 0; x < depth; x++)
                 {
-                    // The source index x + z * width reads row z. The value is then stored
+                    // The source index x + z * depth reads row z. The value is then stored
                     // rotated, so with width = depth = 4, the source cell x=0, z=1 lands in
                     // heights[1, 3].
-                    int n = int.Parse(s[x + z * width]);
+                    int n = int.Parse(s[x + z * depth]);
                     //Transpose 90* left so is matches façade
                     heights[z, depth - 1 - x] = n * bump;
                 }
@@ -108,21 +108,21 @@ namespace AnimationModel.Map
 
             s = map["materials"].Split(CHAR_SEPARATOR);
 
-            for (int z = 0; z < depth; z++)
+            for (int z = 0; z < width; z++)
             {
-                for (int x = 0; x < width; x++)
+                for (int x = 0; x < depth; x++)
                 {
                     int n = 0;
                     // A blank or whitespace entry becomes -1, which sends the vertex to
                     // height-based blending. Any other text must parse as an int, or int.Parse
                     // throws.
-                    if (s[x + z * width].Trim().Length <= 0)
+                    if (s[x + z * depth].Trim().Length <= 0)
                     {
                         n = -1;
                     }
                     else
                     {
-                        n = int.Parse(s[x + z * width]);
+                        n = int.Parse(s[x + z * depth]);
                     }
                     //Transpose 90* left so matches façade
                     materials[z, depth - 1 - x] = n;
@@ -226,12 +226,15 @@ namespace AnimationModel.Map
                             vertices[x + z * width].TextureSet.Z = MathHelper.Clamp(1 - Math.Abs(heights[x, z] - 20) / 6, 0, 1);
                             vertices[x + z * width].TextureSet.W = MathHelper.Clamp(1 - Math.Abs(heights[x, z] - 30) / 6, 0, 1);
 
-                            // The total is 0 for heights at or below -8, at or above 36, and
-                            // between 18 and 24 at or below... (see next)
+                            // The total is 0 for heights at or below -8 and at or above 36; the
+                            // weights then stay 0.
                             float total = vertices[x + z * width].TextureSet.X;
                             total += vertices[x + z * width].TextureSet.Y;
                             total += vertices[x + z * width].TextureSet.Z;
                             total += vertices[x + z * width].TextureSet.W;
+
+                            if (total == 0)
+                                total = 1;
 
                             //Normalize texture weights
                             vertices[x + z * width].TextureSet.X /= total;
@@ -253,8 +256,8 @@ namespace AnimationModel.Map
                 for (int z = 1; z < depth - 1; z++)
                 {
                     //Vectors around
-                    Vector3 vec1 = new Vector3((vertices[(x - 1) + z * width].Position.Z - vertices[(x + 1) + z * width].Position.Z) / 2, 0, 1);
-                    Vector3 vec2 = new Vector3(0, (vertices[x + (z - 1) * width].Position.Z - vertices[x + (z + 1) * width].Position.Z) / 2, 1);
+                    Vector3 vec1 = new Vector3((vertices[(x - 1) + z * width].Position.Y - vertices[(x + 1) + z * width].Position.Y) / 2, 0, 1);
+                    Vector3 vec2 = new Vector3(0, (vertices[x + (z - 1) * width].Position.Y - vertices[x + (z + 1) * width].Position.Y) / 2, 1);
                     //Sum
                     vertices[x + z * width].Normal = vec1 + vec2;
                     //Normalize

@@ -52,6 +52,22 @@ namespace AnimationModel.Tests
             Assert.Equal(16f, field.GetHeight(Local(1, 1)), 4);
             Assert.Equal(8f, field.GetHeight(Local(1.5f, 1)), 4);
             Assert.Equal(6f, field.GetHeight(Local(1.25f, 1.5f)), 4);
+
+            // Data/map32 is 3 wide and 2 deep: 3 source rows of 2; the row 1 cell x=0 is level 4.
+            Field narrow = new Field(new GraphicsDeviceManager(game), game.Content, "map32");
+            narrow.Initialize();
+            Assert.Equal(1f, narrow.GetHeight(new Vector3(0, 0, -0.5f)), 4);
+        }
+
+        [Fact]
+        public void NormalsLeanDownTheSlope()
+        {
+            // Local (1, 1) is 16 high, (3, 1) and the rest 0: at (2, 1) the ground falls along x.
+            Array vertices = (Array)Harness.Get(field, "vertices");
+            Vector3 normal = (Vector3)Harness.Get(vertices.GetValue(2 + 1 * 4), "Normal");
+            Assert.Equal(4 / (float)Math.Sqrt(17), normal.X, 4);
+            Assert.Equal(0f, normal.Y, 4);
+            Assert.Equal(1 / (float)Math.Sqrt(17), normal.Z, 4);
         }
 
         [Fact]
