@@ -95,6 +95,9 @@ namespace AnimationModel.UI.Forms
 
         #endregion
 
+        // ImmAssociateContextEx: give the window its default input context back
+        private const int IACE_DEFAULT = 0x0010;
+
         private const uint ISC_SHOWUICANDIDATEWINDOW = 0x00000001;
         private const uint ISC_SHOWUICOMPOSITIONWINDOW = 0x80000000;
         private const uint ISC_SHOWUIGUIDELINE = 0x40000000;
@@ -125,7 +128,7 @@ namespace AnimationModel.UI.Forms
         [DllImport("imm32.dll")]
         private static extern IntPtr ImmAssociateContext(IntPtr hWnd, IntPtr hIMC);
         [DllImport("imm32.dll")]
-        private static extern IntPtr ImmAssociateContextEx(IntPtr hWnd, IntPtr hIMC, ref int dwFlags);
+        private static extern IntPtr ImmAssociateContextEx(IntPtr hWnd, IntPtr hIMC, int dwFlags);
 
 
         /// <summary>
@@ -347,9 +350,11 @@ namespace AnimationModel.UI.Forms
         {
             IntPtr hIMC = ImmGetContext(this.Handle);
 
-            int FALG = IME_CMODE_NATIVE;
+            // true gives the box its default input context back; false associates none, which
+            // turns the IME off for the box.
+            int FALG = flag ? IACE_DEFAULT : 0;
 
-            ImmAssociateContextEx(this.Handle, hIMC, ref FALG);
+            ImmAssociateContextEx(this.Handle, flag ? hIMC : IntPtr.Zero, FALG);
 
             ImmReleaseContext(this.Handle, hIMC);
 
@@ -420,8 +425,9 @@ namespace AnimationModel.UI.Forms
             var exitFlg = false;
 
             var m = msg.Msg;
-            var wparam = (int)msg.WParam;
-            var lparam = (int)msg.LParam;
+            // Through Int64, so a 64-bit parameter above the 32-bit range is cut, not an overflow.
+            var wparam = (int)msg.WParam.ToInt64();
+            var lparam = (int)msg.LParam.ToInt64();
 
             switch (m)
             {
@@ -454,7 +460,8 @@ namespace AnimationModel.UI.Forms
                         // n clauses there are n + 1 entries, hence Length - 1 clauses.
                         var start = GetImmGetCompositionInt32(GCS_COMPCLAUSE);
 
-                        // Reading-clause offsets index into the attribute bytes. The first
+                        // The reading's clause offsets are read too, but the attribute bytes follow
+                        // the composition string, so the clause offsets above index them. The first
                         // attribute byte of each clause becomes its clauseAttribute.
                         var startRange = GetImmGetCompositionInt32(GCS_COMPREADCLAUSE);
 
@@ -469,9 +476,9 @@ namespace AnimationModel.UI.Forms
 
                             var b_length = start[i + 1] - start[i];
 
-                            var startR = startRange[i];
+                            var startR = start[i];
 
-                            var lengthR = startRange[i + 1] - startRange[i];
+                            var lengthR = b_length;
 
                             var s = System.Text.Encoding.Default.GetString(buff, b_start, b_length);
 
@@ -490,9 +497,13 @@ namespace AnimationModel.UI.Forms
 
                         }
 
-                        // The method returns here without calling base.WndProc, so the control
-                        // does no default handling of this composition update.
-                        return;
+                        // A composition update alone returns here without calling base.WndProc, so
+                        // the control does no default handling of it. A result that comes with it
+                        // is kept, and the default handling puts it into the box.
+                        if ((lparam & GCS_RESULTSTR) == 0)
+                            return;
+                        editedString = GetImmGetCompositionString(GCS_RESULTSTR);
+                        break;
                     }
 
 
@@ -731,6 +742,9 @@ namespace AnimationModel.UI.Forms
                 RectangleF r = this.ClientRectangle;
                 var region = g.MeasureCharacterRanges(this.Text, this.Font, r, sf);
                 RectangleF b1 = region[0].GetBounds(g);
+                region[0].Dispose();
+                sf.Dispose();
+                g.Dispose();
 
                 // Three extra pixels are added so the result lands past the end of the last
                 // character.

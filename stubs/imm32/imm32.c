@@ -78,7 +78,7 @@ int ImmGetCandidateList(void *imc, int index, void *buffer, int buffer_length)
     return answer(candidates, candidates_length, buffer, buffer_length);
 }
 
-void *ImmAssociateContextEx(void *window, void *imc, void *flags)
+void *ImmAssociateContextEx(void *window, void *imc, unsigned int flags)
 {
     return (void *)1;
 }

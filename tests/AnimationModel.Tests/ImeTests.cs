@@ -40,8 +40,8 @@ namespace AnimationModel.Tests
         }
 
         /// <summary>
-        /// "今日" converted (attribute 2), then "漢字" under conversion (attribute 1), with the
-        /// candidate list of "漢字" open, and a key up in the box.
+        /// "今日" converted (attribute 2), then "漢字" under conversion (attribute 1), read
+        /// "きょう" "かんじ", with the candidate list of "漢字" open, and a key up in the box.
         /// </summary>
         private static void Compose(VirtualTextBox box)
         {
@@ -53,7 +53,7 @@ namespace AnimationModel.Tests
             Set(GCS_COMPSTR, both);
             Set(GCS_COMPATTR, attributes);
             Set(GCS_COMPCLAUSE, Offsets(0, first.Length, both.Length));
-            Set(GCS_COMPREADCLAUSE, Offsets(0, first.Length, both.Length));
+            Set(GCS_COMPREADCLAUSE, Offsets(0, Encoding.Default.GetByteCount("きょう"), Encoding.Default.GetByteCount("きょうかんじ")));
             Harness.Deliver(box, WM_IME_COMPOSITION, 0, GCS_COMPSTR | GCS_COMPATTR | GCS_COMPCLAUSE | GCS_COMPREADCLAUSE);
 
             byte[] candidates = Encoding.Default.GetBytes("感じ\0漢字\0幹事\0");
@@ -126,6 +126,15 @@ namespace AnimationModel.Tests
                 Assert.Null(box.ClauseAttribute);
                 Assert.Equal("", box.EditingString);
                 Assert.Equal("", box.CandiateString);
+
+                // A result that comes with the next composition is kept and typed in too.
+                Compose(box);
+                Set(GCS_RESULTSTR, Encoding.Default.GetBytes("今日"));
+                Harness.MonoComposed("今日");
+                Harness.Deliver(box, WM_IME_COMPOSITION, 0, GCS_COMPSTR | GCS_COMPATTR | GCS_COMPCLAUSE | GCS_RESULTSTR);
+                Assert.Equal("今日", box.EditedString);
+                Assert.Equal("今日漢字今日", box.Text);
+                Assert.Equal(new[] { "今日", "漢字" }, box.ClauseString);
                 fm.Dispose();
             }
         }
