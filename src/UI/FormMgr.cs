@@ -42,6 +42,8 @@ namespace AnimationModel.UI
                     f.Dispose();
             }
             formList.Clear();
+            foreach (Texture2D texture in textureList.Values)
+                texture.Dispose();
             textureList.Clear();
         }
 
@@ -79,8 +81,10 @@ namespace AnimationModel.UI
         public void Hide(string key)
         {
             formList[key].Hide();
-            // All cached textures are dropped, not just this form's, so they are rebuilt on the
-            // next Draw.
+            // All cached textures are disposed and dropped, not just this form's, so they are
+            // rebuilt on the next Draw.
+            foreach (Texture2D texture in textureList.Values)
+                texture.Dispose();
             textureList.Clear();
         }
 
@@ -98,9 +102,9 @@ namespace AnimationModel.UI
 
                             System.Drawing.Rectangle pos = c.Bounds;
 
-                            // A fresh bitmap per control per frame. Format32bppRgb is 4 bytes per
-                            // pixel, which matches the 4-byte Color texture the bytes are copied
-                            // into.
+                            // A fresh bitmap per control per frame, disposed once it is copied.
+                            // Format32bppRgb is 4 bytes per pixel, which matches the 4-byte Color
+                            // texture the bytes are copied into.
                             Bitmap bmp = new Bitmap(pos.Width, pos.Height, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
                             c.DrawToBitmap(bmp, new System.Drawing.Rectangle(0, 0, pos.Width, pos.Height));
 
@@ -174,6 +178,9 @@ namespace AnimationModel.UI
                                     prop.X += cursorX;
                                     g.DrawString("|", c.Font, brush, prop);
                                 }
+                                pen.Dispose();
+                                brush.Dispose();
+                                g.Dispose();
                             }
 
                             // リストボックスの特別処理
@@ -191,8 +198,8 @@ namespace AnimationModel.UI
                                 if (height != l.Height)
                                 {
                                     // A size change makes the cached texture the wrong size, so it
-                                    // is discarded before resizing.
-                                    textureList.Remove(l);
+                                    // is discarded once it no longer fits the bitmap.
+                                    DropTexture(l, bmp);
                                     l.Height = height;
                                 }
 
@@ -221,8 +228,8 @@ namespace AnimationModel.UI
                                     else
                                         l.Width = (int)width;
                                 }
-                                // 候補数が変化するので、キャッシュ捨て
-                                textureList.Remove(l);
+                                // 候補数が変化するので、サイズが合わないキャッシュは捨て
+                                DropTexture(l, bmp);
                             }
                             int h = bmp.Height;
                             System.Drawing.Rectangle rect = new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height);
@@ -258,6 +265,7 @@ namespace AnimationModel.UI
 
                                 textureList.Add(c, graphicsTexture);
                             }
+                            bmp.Dispose();
 
                             int x = 0;
                             Vector2 point = new Vector2((float)c.Location.X, (float)c.Location.Y + x);
@@ -308,6 +316,19 @@ namespace AnimationModel.UI
             Control[] cc = f.Controls.Find(ctrlName, true);
             return cc[0].Focused;
         }
+        /// <summary>
+        /// Disposes and drops the control's cached texture when it is not the size of the
+        /// control's bitmap, so that one that fits is made.
+        /// </summary>
+        private void DropTexture(Control c, Bitmap bmp)
+        {
+            if (textureList.ContainsKey(c) && (textureList[c].Width != bmp.Width || textureList[c].Height != bmp.Height))
+            {
+                textureList[c].Dispose();
+                textureList.Remove(c);
+            }
+        }
+
         /// <summary>
         /// An unknown key yields null, and the public helpers then do nothing.
         /// </summary>

@@ -105,7 +105,7 @@ namespace Microsoft.Xna.Framework.Graphics
     public enum VertexElementMethod { Default }
     public enum VertexElementUsage { Position, Normal, TextureCoordinate }
 
-    public class Texture2D
+    public class Texture2D : IDisposable
     {
         public Texture2D(GraphicsDevice graphicsDevice, int width, int height, int numberLevels, TextureUsage usage, SurfaceFormat format)
         {
@@ -120,6 +120,14 @@ namespace Microsoft.Xna.Framework.Graphics
         /// The pixels, 4 bytes each (blue, green, red, alpha), row after row.
         /// </summary>
         internal byte[] Data { get; private set; }
+
+        /// <summary>
+        /// Releases the pixels.
+        /// </summary>
+        public void Dispose()
+        {
+            Data = null;
+        }
 
         public void SetData<T>(T[] data) where T : struct
         {

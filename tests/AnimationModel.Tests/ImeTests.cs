@@ -4,6 +4,7 @@ using System.Text;
 using System.Windows.Forms;
 using AnimationModel.UI;
 using AnimationModel.UI.Forms;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 namespace AnimationModel.Tests
@@ -90,6 +91,14 @@ namespace AnimationModel.Tests
                 Assert.True(list.Width > 0);
                 Assert.Equal(box.Top - list.Height, list.Top);
                 Assert.Equal(box.Left + (int)(box.GetCurrentCursorPosition().X + Util.GetInnerWidth(box, "今日")), list.Left);
+
+                // Once the list has its size, its texture is kept from frame to frame.
+                IDictionary<Control, Texture2D> textures = (IDictionary<Control, Texture2D>)Harness.Get(fm, "textureList");
+                fm.Draw();
+                Texture2D texture = textures[list];
+                fm.Draw();
+                Assert.Same(texture, textures[list]);
+                Assert.Equal(list.Size, new System.Drawing.Size(texture.Width, texture.Height));
 
                 Harness.Deliver(box, WM_IME_NOTIFY, IMN_CLOSECANDIDATE, 0);
                 Assert.Null(box.ConversionCandidate);
