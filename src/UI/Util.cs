@@ -62,6 +62,8 @@ namespace AnimationModel.UI
                 RectangleF r = c.ClientRectangle; //表示する範囲
                 Region[] region = g.MeasureCharacterRanges(s, c.Font, r, sf);
                 RectangleF b1 = region[0].GetBounds(g);
+                region[0].Dispose();
+                sf.Dispose();
                 return b1.Width;
             }
         }
