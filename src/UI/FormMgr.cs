@@ -199,7 +199,7 @@ namespace AnimationModel.UI
                                 {
                                     // A size change makes the cached texture the wrong size, so it
                                     // is discarded once it no longer fits the bitmap.
-                                    DropTexture(l, bmp);
+                                    DropMisfitTexture(l, bmp);
                                     l.Height = height;
                                 }
 
@@ -229,7 +229,7 @@ namespace AnimationModel.UI
                                         l.Width = (int)width;
                                 }
                                 // 候補数が変化するので、サイズが合わないキャッシュは捨て
-                                DropTexture(l, bmp);
+                                DropMisfitTexture(l, bmp);
                             }
                             int h = bmp.Height;
                             System.Drawing.Rectangle rect = new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height);
@@ -320,7 +320,7 @@ namespace AnimationModel.UI
         /// Disposes and drops the control's cached texture when it is not the size of the
         /// control's bitmap, so that one that fits is made.
         /// </summary>
-        private void DropTexture(Control c, Bitmap bmp)
+        private void DropMisfitTexture(Control c, Bitmap bmp)
         {
             if (textureList.ContainsKey(c) && (textureList[c].Width != bmp.Width || textureList[c].Height != bmp.Height))
             {
