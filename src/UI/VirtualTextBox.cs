@@ -124,7 +124,7 @@ namespace AnimationModel.UI.Forms
         [DllImport("imm32.dll")]
         private static extern int ImmGetCandidateList(IntPtr hIMC, int dwIndex, byte[] lpBuf, int dwBufLen);
         [DllImport("imm32.dll")]
-        private static extern int ImeGetCandidateListCount(IntPtr hIMC, ref int lpdwListCount);
+        private static extern int ImmGetCandidateListCount(IntPtr hIMC, ref int lpdwListCount);
         [DllImport("imm32.dll")]
         private static extern IntPtr ImmAssociateContext(IntPtr hWnd, IntPtr hIMC);
         [DllImport("imm32.dll")]
@@ -229,9 +229,9 @@ namespace AnimationModel.UI.Forms
 
             if (b == 0) return -1;
 
-            bool z = (dwConversion & IME_CMODE_FULLSHAPE) != 0 ? true : false; // 1000 =0:半角 1:全角 z
-            bool c = (dwConversion & IME_CMODE_KATAKANA) != 0 ? true : false;  // 0010 =0:ひらがな 1:カタカナ c
-            bool h = (dwConversion & IME_CMODE_NATIVE) != 0 ? true : false;    // 0001 =0:英数 1:かな h
+            bool z = (dwConversion & IME_CMODE_FULLSHAPE) != 0; // 1000 =0:半角 1:全角 z
+            bool c = (dwConversion & IME_CMODE_KATAKANA) != 0;  // 0010 =0:ひらがな 1:カタカナ c
+            bool h = (dwConversion & IME_CMODE_NATIVE) != 0;    // 0001 =0:英数 1:かな h
 
             // Full-width kana is 0, full-width katakana 1, full-width alphanumeric 2, and
             // half-width katakana 3. Every other combination, including half-width hiragana, falls
@@ -293,11 +293,9 @@ namespace AnimationModel.UI.Forms
         {
             // Valid values are 0 to 4, in the same order as ImeStateName. They map to conversion
             // flags 9, 11, 8, 3 and 0.
-            int _status = status;
-
             int CMode = 0;
 
-            switch (_status)
+            switch (status)
             {
                 // ひらがな
                 // ===================================
@@ -352,9 +350,9 @@ namespace AnimationModel.UI.Forms
 
             // true gives the box its default input context back; false associates none, which
             // turns the IME off for the box.
-            int FALG = flag ? IACE_DEFAULT : 0;
+            int flags = flag ? IACE_DEFAULT : 0;
 
-            ImmAssociateContextEx(this.Handle, flag ? hIMC : IntPtr.Zero, FALG);
+            ImmAssociateContextEx(this.Handle, flag ? hIMC : IntPtr.Zero, flags);
 
             ImmReleaseContext(this.Handle, hIMC);
 
@@ -368,7 +366,7 @@ namespace AnimationModel.UI.Forms
 
             // The first call with a null buffer returns the required byte count. Zero means there
             // is no candidate list.
-            var byteLen = ImmGetCandidateList(hIMC, 0, null, (int)0);
+            var byteLen = ImmGetCandidateList(hIMC, 0, null, 0);
 
             if (byteLen == 0)
             {
@@ -438,7 +436,7 @@ namespace AnimationModel.UI.Forms
 
                     // An lParam of 0 means the composition was cancelled, so all composition state
                     // is cleared.
-                    if ((int)msg.LParam == 0)
+                    if (lparam == 0)
                     {
                         editedString = string.Empty;
                         editingString = string.Empty;
@@ -454,7 +452,7 @@ namespace AnimationModel.UI.Forms
 
                         var buff = System.Text.Encoding.Default.GetBytes(editingString);
 
-                        var buff2 = GetImmGetCompositionByte(GCS_COMPATTR);
+                        var attributes = GetImmGetCompositionByte(GCS_COMPATTR);
 
                         // Clause boundaries are byte offsets into the ANSI composition string. For
                         // n clauses there are n + 1 entries, hence Length - 1 clauses.
@@ -476,21 +474,17 @@ namespace AnimationModel.UI.Forms
 
                             var b_length = start[i + 1] - start[i];
 
-                            var startR = start[i];
-
-                            var lengthR = b_length;
-
                             var s = System.Text.Encoding.Default.GetString(buff, b_start, b_length);
 
-                            byte[] c_buff = new byte[lengthR];
-                            Buffer.BlockCopy(buff2, startR, c_buff, 0, lengthR);
+                            byte[] clauseAttributes = new byte[b_length];
+                            Buffer.BlockCopy(attributes, b_start, clauseAttributes, 0, b_length);
 
                             clauseString[i] = s;
 
-                            clauseAttribute[i] = c_buff[0];
+                            clauseAttribute[i] = clauseAttributes[0];
 
-                            // Attribute 1 marks the clause currently targeted for conversion.
-                            if (c_buff[0] == 1)
+                            // This attribute marks the clause currently targeted for conversion.
+                            if (clauseAttributes[0] == (int)ClauseAttributeList.ATTR_TARGET_CONVERTED)
                             {
                                 candiateString = s;  // 変換中の文節
                             }
@@ -528,8 +522,8 @@ namespace AnimationModel.UI.Forms
                         // 文字の変形 (ひらカナ・全角全角) or カナ漢字入力 オン/オフ切り替え
                         // ==========================
                         case IMN_SETCONVERSIONMODE:
-                            var WParam = GetImmGetConversionStatus();
-                            DEBUG_LOG("モード変更 : " + WParam.ToString());
+                            var state = GetImmGetConversionStatus();
+                            DEBUG_LOG("モード変更 : " + state.ToString());
                             AddImeStateChangeEvent();
                             break;
 
@@ -669,19 +663,19 @@ namespace AnimationModel.UI.Forms
         {
             IntPtr hIMC = ImmGetContext(this.Handle);
 
-            var b = ImmGetCompositionString(hIMC, param, new byte[0], (int)0);
-            var kaku = new byte[b];
-            ImmGetCompositionString(hIMC, param, kaku, b);
+            var b = ImmGetCompositionString(hIMC, param, new byte[0], 0);
+            var bytes = new byte[b];
+            ImmGetCompositionString(hIMC, param, bytes, b);
 
             ImmReleaseContext(this.Handle, hIMC);
 
-            return kaku;
+            return bytes;
         }
 
         private int[] Byte2Int(byte[] b)
         {
             // Trailing bytes beyond a multiple of 4 are ignored, so 10 bytes give 2 ints.
-            var c = (int)Math.Floor((float)(b.Length / 4));
+            var c = b.Length / 4;
 
             var ret = new int[c];
 
