@@ -140,9 +140,8 @@ namespace AnimationModel.UI
                                             pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Solid;
                                             pen.Width = 2.0f;
 
-                                            System.Drawing.Point q = c.Location;
-                                            int posY = q.Y - formList["CHAT"].Controls["lstCandiate"].Height;
-                                            System.Drawing.Point w1 = c.Location; int posX1 = w1.X + (int)pt.X;
+                                            int posY = c.Location.Y - formList["CHAT"].Controls["lstCandiate"].Height;
+                                            int posX1 = c.Location.X + (int)pt.X;
                                             formList["CHAT"].Controls["lstCandiate"].Location = new System.Drawing.Point(posX1, posY);
 
                                         }
@@ -231,7 +230,6 @@ namespace AnimationModel.UI
                                 // 候補数が変化するので、サイズが合わないキャッシュは捨て
                                 DropMisfitTexture(l, bmp);
                             }
-                            int h = bmp.Height;
                             System.Drawing.Rectangle rect = new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height);
                             System.Drawing.Imaging.BitmapData bmpData = bmp.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadOnly, bmp.PixelFormat);
 
@@ -240,7 +238,7 @@ namespace AnimationModel.UI
 
                             // The buffer covers full rows including padding, so its length is
                             // stride × height bytes.
-                            int pxSize = stride * h;
+                            int pxSize = stride * bmp.Height;
 
                             byte[] rawImageBuff = new byte[pxSize];
 
@@ -267,8 +265,7 @@ namespace AnimationModel.UI
                             }
                             bmp.Dispose();
 
-                            int x = 0;
-                            Vector2 point = new Vector2((float)c.Location.X, (float)c.Location.Y + x);
+                            Vector2 point = new Vector2(c.Location.X, c.Location.Y);
 
                             spriteBatch.Draw(textureList[c], point, Microsoft.Xna.Framework.Graphics.Color.White);
                         }
