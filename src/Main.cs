@@ -104,7 +104,7 @@ namespace AnimationModel
             Viewport viewport = graphics.GraphicsDevice.Viewport;
             // With the 800x600 back buffer this gives 800/600 ≈ 1.333. The near plane is 1 and the
             // far plane is 10000.
-            float aspectRatio = (float)viewport.Width / (float)viewport.Height;
+            float aspectRatio = (float)viewport.Width / viewport.Height;
             projection = Matrix.CreatePerspectiveFieldOfView(
                 MathHelper.ToRadians(45), aspectRatio, 1, 10000);
 
@@ -286,9 +286,7 @@ namespace AnimationModel
             {
                 Position = newPosition;
 
-                float newHeight = map.GetHeight(Position);
-
-                Position.Y = newHeight;
+                Position.Y = map.GetHeight(Position);
 
             }
 

@@ -196,8 +196,8 @@ namespace AnimationModel.Map
                     vertices[x + z * width].Normal = new Vector3(0, 0, 1);
 
                     // With a divisor of 30, the textures repeat once every 30 grid points.
-                    vertices[x + z * width].TextureCoordinate.X = (float)x / 30.0f;
-                    vertices[x + z * width].TextureCoordinate.Y = (float)z / 30.0f;
+                    vertices[x + z * width].TextureCoordinate.X = x / 30.0f;
+                    vertices[x + z * width].TextureCoordinate.Y = z / 30.0f;
 
                     //Texture Weights
                     switch (materials[x, z])
@@ -394,7 +394,7 @@ namespace AnimationModel.Map
 
             // The edges are excluded. A point exactly on the border, or at local 0, counts as off
             // the map.
-            isOnMap = (pos.X > 0 && pos.X < this.mapLoc.X) && (pos.Z > 0 && pos.Z < this.mapLoc.Z) ? true : false;
+            isOnMap = (pos.X > 0 && pos.X < this.mapLoc.X) && (pos.Z > 0 && pos.Z < this.mapLoc.Z);
 
             return isOnMap;
         }
