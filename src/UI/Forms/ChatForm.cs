@@ -59,24 +59,24 @@ namespace AnimationModel.UI.Forms
 
         private void txtMessage_KeyDown(object sender, KeyEventArgs e)
         {
-            SetLavel();
+            UpdateCandidateList();
         }
 
         private void txtMessage_KeyPress(object sender, KeyPressEventArgs e)
         {
-            SetLavel();
+            UpdateCandidateList();
         }
 
         private void txtMessage_KeyUp(object sender, KeyEventArgs e)
         {
-            SetLavel();
+            UpdateCandidateList();
         }
 
         /// <summary>
         /// Binds the candidate list once, while it is unbound, then selects the entry that matches
         /// the current candidate string.
         /// </summary>
-        private void SetLavel()
+        private void UpdateCandidateList()
         {
 
             if (lstCandiate.DataSource == null) {
