@@ -182,7 +182,7 @@ namespace AnimationModel.UI.Forms
         /// </summary>
         private string[] imeStateName = new string[] { "ひらがな", "全角カタカナ", "全角英数", "半角カタカナ", "半角英数" };
         public string[] ImeStateName { get { return imeStateName; } }
-        public string[] imeStateMark = new string[] { "あ", "カ", "Ａ", "_ｶ", "_A" };
+        private string[] imeStateMark = new string[] { "あ", "カ", "Ａ", "_ｶ", "_A" };
         public string[] ImeStateMark { get { return imeStateMark; } }
 
 
