@@ -194,11 +194,10 @@ namespace AnimationModel.UI
                                 if (height > 100)
                                     height = 100;
 
+                                // A size change makes the cached texture the wrong size; the
+                                // next frame's bitmap shows it, and the check below drops it.
                                 if (height != l.Height)
                                 {
-                                    // A size change makes the cached texture the wrong size, so it
-                                    // is discarded once it no longer fits the bitmap.
-                                    DropMisfitTexture(l, bmp);
                                     l.Height = height;
                                 }
 

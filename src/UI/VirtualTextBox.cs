@@ -458,10 +458,9 @@ namespace AnimationModel.UI.Forms
                         // n clauses there are n + 1 entries, hence Length - 1 clauses.
                         var start = GetImmGetCompositionInt32(GCS_COMPCLAUSE);
 
-                        // The reading's clause offsets are read too, but the attribute bytes follow
-                        // the composition string, so the clause offsets above index them. The first
-                        // attribute byte of each clause becomes its clauseAttribute.
-                        var startRange = GetImmGetCompositionInt32(GCS_COMPREADCLAUSE);
+                        // The attribute bytes follow the composition string, so the same clause
+                        // offsets index them. The first attribute byte of each clause becomes its
+                        // clauseAttribute.
 
                         clauseString = new string[start.Length - 1];
 
